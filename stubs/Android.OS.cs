@@ -89,7 +89,8 @@ namespace Android.Media
 
         public event EventHandler Completion;
 
-        public bool IsPlaying => state == State.Started;
+        // A released player throws, as Android's does.
+        public bool IsPlaying => state != State.End ? state == State.Started : throw new InvalidOperationException("MediaPlayer called in state End");
 
         public int Duration => duration;
 

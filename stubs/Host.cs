@@ -59,14 +59,29 @@ namespace Stubs
 
         internal static ComponentName StartService(Intent intent)
         {
-            if (!Services.TryGetValue(intent.Class, out var service))
+            Start(intent.Class, intent);
+            return new ComponentName(PackageName, intent.Class.FullName);
+        }
+
+        /// <summary>The system ends the process, as when memory runs low, and starts its services (all sticky
+        /// here) again in a new one with a null intent. No activity is started.</summary>
+        public static void Reclaim()
+        {
+            var running = new List<Type>(Services.Keys);
+            Reset(PackageName);
+            foreach (var type in running)
+                Start(type, null);
+        }
+
+        static void Start(Type type, Intent intent)
+        {
+            if (!Services.TryGetValue(type, out var service))
             {
-                service = (Service)Activator.CreateInstance(intent.Class);
-                Services[intent.Class] = service;
+                service = (Service)Activator.CreateInstance(type);
+                Services[type] = service;
                 service.OnCreate();
             }
             service.OnStartCommand(intent, 0, ++startIds);
-            return new ComponentName(PackageName, intent.Class.FullName);
         }
 
         internal static void StopService(Service service)

@@ -36,11 +36,23 @@ namespace ChristmasAdults.Tests
         /// <summary>A new process: no song, no message handler, no service left from before.</summary>
         protected void Launch(BuildVersionCodes sdk = BuildVersionCodes.Q)
         {
+            NewProcess();
+            Build.VERSION.SdkInt = sdk;
+            launcher = Launcher.Start(typeof(MainActivity).Assembly);
+        }
+
+        /// <summary>The system ends the process and starts the player service again in a new one, without the page.</summary>
+        protected void Reclaim()
+        {
+            NewProcess();
+            Host.Reclaim();
+        }
+
+        static void NewProcess()
+        {
             App.currentSong = null;
             App.onlyFav = App.isPlaying = false;
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            Build.VERSION.SdkInt = sdk;
-            launcher = Launcher.Start(typeof(MainActivity).Assembly);
         }
 
         /// <summary>Taps the view or action shown where # stands in the text, e.g. "# PLAY" or "Silent Night  #".</summary>

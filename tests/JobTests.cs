@@ -190,6 +190,21 @@ namespace ChristmasAdults.Tests
         }
 
         [Fact]
+        public void Close_of_a_player_restarted_without_the_page_leaves_nothing_behind()
+        {
+            Launch();
+            Reclaim();
+            Tap("# PLAY");
+            Tap("# CLOSE");
+            launcher.Wait(2);
+            Assert.Empty(Host.Services);
+            Host.Launch(typeof(MainActivity));
+            Tap("# Deck the Halls");
+            launcher.Wait(1);
+            Assert.EndsWith("\n0:02", Player);
+        }
+
+        [Fact]
         public void Notification_text_changes_and_keeps_its_actions()
         {
             Launch();

@@ -282,10 +282,10 @@ namespace ChristmasAdults.Droid
             MessagingCenter.Send<String, Song>("MyApp", "RefreshCurrentSong", App.currentSong);
             mediaPlayer.Start();
             // Sends the remaining time once a second. The timer stops itself as soon as the player
-            // is not playing.
+            // is not playing or has been released.
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
-                if (mediaPlayer.IsPlaying)
+                if (mediaPlayer?.IsPlaying == true)
                 {
                     // Example: Duration 185000 ms and position 60400 ms give 124.6 s, rounded to
                     // 125, shown as "2:05".
@@ -447,9 +447,10 @@ namespace ChristmasAdults.Droid
 
         public void Destroy()
         {
-            // After Release this player cannot be used again, so later Play calls would fail.
+            // After Release this player cannot be used again, so it is dropped for the timer to see.
             mediaPlayer.Reset();
             mediaPlayer.Release();
+            mediaPlayer = null;
 
             NotificationManager notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
             notificationManager.Cancel(1);
@@ -459,6 +460,21 @@ namespace ChristmasAdults.Droid
             OnDestroy();
 
 
+        }
+
+        public override void OnDestroy()
+        {
+            base.OnDestroy();
+            // Drops the handlers that OnCreate subscribed, so they neither keep this service nor
+            // reach its released player, and a new instance gets the only set.
+            MessagingCenter.Unsubscribe<string, string>("MyApp", "GetSongs");
+            MessagingCenter.Unsubscribe<string, string>("MyApp", "Play");
+            MessagingCenter.Unsubscribe<string, string>("MyApp", "Pause");
+            MessagingCenter.Unsubscribe<string, string>("MyApp", "Prev");
+            MessagingCenter.Unsubscribe<string, string>("MyApp", "Next");
+            MessagingCenter.Unsubscribe<String, Song>("MyApp", "PlaySelected");
+            MessagingCenter.Unsubscribe<String, Song>("MyApp", "SetFav");
+            MessagingCenter.Unsubscribe<String, Song>("MyApp", "SetFavFromList");
         }
 
         public void changeNotificationMessage(String _message)
