@@ -28,7 +28,7 @@ namespace ChristmasAdults.Droid
             
             songs = new List<Song>();
             mediaPlayer = new MediaPlayer();
-            mediaPlayer.Completion += (sq, x) => OnCompletion();
+            mediaPlayer.Completion += (sender, e) => OnCompletion();
             
             // The order of this asset list fixes each song's Index. fav.txt stores those indexes,
             // so renaming, adding or removing an asset can move favourites onto other songs.
@@ -74,11 +74,9 @@ namespace ChristmasAdults.Droid
 
             if (System.IO.File.Exists(fileName))
             {
-                String txtText;
-                txtText = System.IO.File.ReadAllText(fileName);
                 // An empty file splits into one empty string. No index text is empty, so that
                 // entry never marks a song as favourite.
-                favSongs = txtText.Split(",");
+                favSongs = System.IO.File.ReadAllText(fileName).Split(",");
             }
             else
             {
@@ -129,7 +127,7 @@ namespace ChristmasAdults.Droid
             i.SetFlags(ActivityFlags.SingleTop);
             var pendingIntent = PendingIntent.GetActivity(ApplicationContext, 0, i, PendingIntentFlags.UpdateCurrent);
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                
                 channel = new NotificationChannel(CHANNEL_ID, "PlayerService", NotificationImportance.Default);
