@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ChristmasAdults.Tests
 {
-    /// <summary>One test a job of shared/JOBS.md, done as a user does it.</summary>
+    /// <summary>One test for each thing the app does, done as a user does it.</summary>
     public class JobTests : AppTest
     {
         const string Notification = "-- notification: Christmas Music: {0}\n[14] PREV  [15] STOP  [16] PLAY  [17] NEXT  [18] CLOSE";
